@@ -1,0 +1,118 @@
+using System;
+
+namespace Charts
+{
+	public class CreateChartsClass
+	{
+		private string delimStr = "\u0001";
+		private char[] delimiter; //control-a
+		private string recordDelimStr = "\u0002";
+		private char[] recordDelim;//control-b
+		
+		public CreateChartsClass()
+		{
+			delimiter = delimStr.ToCharArray();
+			recordDelim = recordDelimStr.ToCharArray();
+		}
+		private DateTime DateTimeFromtimet64(long time64t)
+		{
+			Boolean isDst = true;
+			System.TimeZone myTimeZone = System.TimeZone.CurrentTimeZone;
+			TimeSpan myTimeDelta;
+			DateTime argTime;
+			DateTime tempTime;
+			DateTime unixBase = new DateTime(1970, 1, 1, 0, 0, 0);
+
+			// The local epoch already includes the standard offset; the daylight delta is added
+			// below.
+			tempTime = myTimeZone.ToLocalTime(unixBase);
+			// There are 10,000,000 ticks per second, so 60 s becomes 600,000,000 ticks.
+			TimeSpan dif = new TimeSpan(time64t*10000000);
+			argTime = tempTime + dif;
+
+			// When the result falls in daylight time, the year's delta (for example one hour) is
+			// added.
+			if ( myTimeZone.IsDaylightSavingTime(argTime) == isDst ) 
+			{
+				myTimeDelta = myTimeZone.GetDaylightChanges(argTime.Year).Delta;
+				DateTime today1 = argTime + myTimeDelta;
+				argTime = today1;	
+			}
+			return argTime;
+		}
+		private int[] GetIntList(string[] input)
+		{
+			int[] retInts = new int[input.Length];
+			for(int x = 0;x < input.Length;x++)
+			{
+				retInts[x] = Convert.ToInt32(input[x]);
+			}//for
+			return retInts;
+		}//GetIntList() 
+
+		private DisplayHint[] GetDisplayHints(string columnInfo)
+		{
+			DisplayHint[] displayHints;
+			string[] displayHintsStr = columnInfo.Split(recordDelim);
+			displayHints = new DisplayHint[displayHintsStr.Length];
+			for(int x = 0;x < displayHintsStr.Length;x++)
+			{
+				string[] info = displayHintsStr[x].Split(delimiter);
+				displayHints[x] = new DisplayHint();
+				if(Convert.ToInt32(info[0]) == 0)
+				{ 
+					displayHints[x].m_bDisplay = false;
+				}else{
+					displayHints[x].m_bDisplay = true;
+				}
+				displayHints[x].m_displayHint = Convert.ToInt32(info[1]);
+			}//for
+			return displayHints;
+		}//GetDisplayHints() 
+
+		private SimpleRowList[] GetDataSets(string dataSetsString,int fieldsPerRow,
+			string[] dataSetTitles,string[] dataSetInstanceIDs)
+		{
+			SimpleRowList[] datasets;
+			string[] dataSetsStrings = dataSetsString.Split(recordDelim);
+			datasets = new SimpleRowList[dataSetsStrings.Length];
+			for(int j=0;j < dataSetsStrings.Length;j++)
+			{
+				datasets[j] = new SimpleRowList();
+				datasets[j].m_dataSetTitle = dataSetTitles[j];
+				datasets[j].m_instanceID = dataSetInstanceIDs[j];
+				
+				int x,y,dataArrayIndex,nrecords;
+
+				string[] dataArray = dataSetsStrings[j].Split(delimiter);
+				dataArrayIndex = 0;
+				nrecords = dataArray.Length;
+				// Integer division: 6 fields with fieldsPerRow 3 gives 2 rows.
+				int nRows = nrecords/fieldsPerRow;
+				datasets[j].m_rows = new SimpleRow[nRows];
+				y = 0;
+				// The do-while runs at least once, so each data set builds at least one row.
+				do
+				{
+					SimpleRow currRow;
+					currRow = new SimpleRow();
+					currRow.m_fields = new GCFieldData[fieldsPerRow];
+					for(x=0;x< fieldsPerRow;++x)
+					{
+						if(dataArrayIndex >= nrecords)
+						{
+							break;
+						}
+						GCFieldData temp = new GCFieldData();
+						temp.FromString(dataArray[dataArrayIndex]);
+						currRow.m_fields[x] = temp;
+						dataArrayIndex++;
+					}//for
+					datasets[j].m_rows[y] = currRow;
+					y++;
+				}while(dataArrayIndex < nrecords);
+			}//for
+			return datasets;
+		}//GetDataSets()
+	}//class
+} // namespace

@@ -1,0 +1,11 @@
+using System;
+
+class DisplayHint
+{
+	public Boolean m_bDisplay;
+	public int m_displayHint;
+
+	public DisplayHint()
+	{
+	}
+}
