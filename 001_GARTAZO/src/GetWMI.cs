@@ -137,7 +137,7 @@ namespace GARTAZO
         {
             // Error record layout: ERR<n> \x01, then "MSG" \x02 text \x03, ending \x04. This
             // matches the instance records, so a reader parses errors and data the same way.
-            string exceptionString = "ERR{0}\x01MSG\x02Exception at {1}.  Msg={2}, Source={3}, Stack={4}\x03\x04";
+            string exceptionString = "ERR{0}\x01MSG\u0002Exception at {1}.  Msg={2}, Source={3}, Stack={4}\x03\x04";
     
             // errNum is taken before the increment, so the first error is ERR0, the next ERR1, and
             // so on within one call.
