@@ -1,6 +1,6 @@
 using System;
 
-class DisplayHint
+public class DisplayHint
 {
 	public Boolean m_bDisplay;
 	public int m_displayHint;

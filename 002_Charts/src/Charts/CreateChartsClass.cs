@@ -14,7 +14,7 @@ namespace Charts
 			delimiter = delimStr.ToCharArray();
 			recordDelim = recordDelimStr.ToCharArray();
 		}
-		private DateTime DateTimeFromtimet64(long time64t)
+		public DateTime DateTimeFromtimet64(long time64t)
 		{
 			Boolean isDst = true;
 			System.TimeZone myTimeZone = System.TimeZone.CurrentTimeZone;
@@ -40,7 +40,7 @@ namespace Charts
 			}
 			return argTime;
 		}
-		private int[] GetIntList(string[] input)
+		public int[] GetIntList(string[] input)
 		{
 			int[] retInts = new int[input.Length];
 			for(int x = 0;x < input.Length;x++)
@@ -50,7 +50,7 @@ namespace Charts
 			return retInts;
 		}//GetIntList() 
 
-		private DisplayHint[] GetDisplayHints(string columnInfo)
+		public DisplayHint[] GetDisplayHints(string columnInfo)
 		{
 			DisplayHint[] displayHints;
 			string[] displayHintsStr = columnInfo.Split(recordDelim);
@@ -70,7 +70,7 @@ namespace Charts
 			return displayHints;
 		}//GetDisplayHints() 
 
-		private SimpleRowList[] GetDataSets(string dataSetsString,int fieldsPerRow,
+		public SimpleRowList[] GetDataSets(string dataSetsString,int fieldsPerRow,
 			string[] dataSetTitles,string[] dataSetInstanceIDs)
 		{
 			SimpleRowList[] datasets;

@@ -10,7 +10,7 @@ namespace Charts
 		FIELDTYPE_LONG = 3
 	}
 
-	class GCFieldData
+	public class GCFieldData
 	{
 		public string text;
 		public double dbl;
@@ -51,7 +51,7 @@ namespace Charts
 	}//class
 
 	/* Encapsulates a single ROW of GCFieldData */
-	class SimpleRow
+	public class SimpleRow
 	{
 		public GCFieldData[] m_fields = null;
 
@@ -64,7 +64,7 @@ namespace Charts
 	}//class
 	
 	/* Encapsulates a LIST of SimpleRows */
-	class SimpleRowList
+	public class SimpleRowList
 	{
 		public SimpleRow[] m_rows;
 		
