@@ -1,5 +1,4 @@
 using System;
-using GARTAZO;
 using ReqRespDNClient;
 
 namespace GARTAZO.Example
