@@ -29,7 +29,7 @@ namespace System.Management
 	public class ManagementScope
 	{
 		private ManagementPath m_path;
-		internal List<ManagementObject> m_instances = new List<ManagementObject>();
+		private List<ManagementObject> m_instances = new List<ManagementObject>();
 
 		public ManagementScope(ManagementPath path, ConnectionOptions options)
 		{
