@@ -34,6 +34,14 @@ namespace Tests
 			Assert.Equal(0, unknown.i64);
 			Assert.Equal(8, sets[0].m_rows[1].m_fields[2].i64);
 			Assert.Equal("c", sets[1].m_rows[0].m_fields[1].text);
+
+			// A short last row keeps its fields and leaves the rest null; an empty set has no rows.
+			sets = m_charts.GetDataSets("1\u0003a\u00011\u0003b\u00011\u0003c\u0002", 2,
+				new string[] { "T0", "T1" }, new string[] { "I0", "I1" });
+			Assert.Equal(2, sets[0].m_rows.Length);
+			Assert.Equal("c", sets[0].m_rows[1].m_fields[0].text);
+			Assert.Null(sets[0].m_rows[1].m_fields[1]);
+			Assert.Empty(sets[1].m_rows);
 		}
 
 		[Fact]

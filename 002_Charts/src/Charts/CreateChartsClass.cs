@@ -84,15 +84,15 @@ namespace Charts
 				
 				int x,y,dataArrayIndex,nrecords;
 
-				string[] dataArray = dataSetsStrings[j].Split(delimiter);
+				string[] dataArray = dataSetsStrings[j].Split(delimiter, StringSplitOptions.RemoveEmptyEntries);
 				dataArrayIndex = 0;
 				nrecords = dataArray.Length;
-				// Integer division: 6 fields with fieldsPerRow 3 gives 2 rows.
-				int nRows = nrecords/fieldsPerRow;
+				// Rounded up: 7 fields with fieldsPerRow 3 gives 3 rows, the last one short. An
+				// empty data set gives no rows.
+				int nRows = (nrecords + fieldsPerRow - 1)/fieldsPerRow;
 				datasets[j].m_rows = new SimpleRow[nRows];
 				y = 0;
-				// The do-while runs at least once, so each data set builds at least one row.
-				do
+				while(dataArrayIndex < nrecords)
 				{
 					SimpleRow currRow;
 					currRow = new SimpleRow();
@@ -110,7 +110,7 @@ namespace Charts
 					}//for
 					datasets[j].m_rows[y] = currRow;
 					y++;
-				}while(dataArrayIndex < nrecords);
+				}
 			}//for
 			return datasets;
 		}//GetDataSets()
