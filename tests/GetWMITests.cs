@@ -55,13 +55,13 @@ namespace Tests
 			ReqRespDNClient.Request dc = new ReqRespDNClient.Request();
 			ReqRespDNClient.Request.rrCode rc = ReqRespDNClient.Request.rrCode.rcOK;
 			string response = "";
-			dc.SendRequest(34, "<DEXID>5</DEXID><DATA>localhost,,,P\x02OS\x02Name</DATA>", ref response, ref rc, true, "test");
+			dc.SendRequest(34, "<DEXID>5</DEXID><DATA>localhost,,,P\x02OS\x02Name\x01S\x02SELECT Name, Size FROM OS\x02Name</DATA>", ref response, ref rc, true, "test");
 
 			new GetWMI().HandleWMIRequest("5");
 			new GetWMI().HandleWMIRequest("6");
 
 			Assert.True(dc.SendRequest(35, "<DEXID>5-RET</DEXID>", ref response, ref rc, true, "test"));
-			Assert.Equal("OS0\x01Name\x02Win\x03\x04", response);
+			Assert.Equal("OS0\x01Name\x02Win\x03\x04SELECT Name, Size FROM OS0\x01Name\x02Win\x03\x04", response);
 			Assert.False(dc.SendRequest(35, "<DEXID>6-RET</DEXID>", ref response, ref rc, true, "test"));
 		}
 	}

@@ -35,9 +35,9 @@ namespace GARTAZO
 
                 char[] delimiterChars = {','};
 
-                // The fields are split on commas, so a password containing a comma shifts the
-                // request field and cuts it short.
-                string[] responseComponents = response.Split(delimiterChars);
+                // The fields are split on the first three commas, so the request keeps its own
+                // commas, but a password containing a comma shifts its tail into the request field.
+                string[] responseComponents = response.Split(delimiterChars, 4);
 
                 string computer = null;
                 string username = null; 
@@ -234,6 +234,7 @@ namespace GARTAZO
                                 ManagementClass c = new ManagementClass(mngScope, new ManagementPath(id), null);
                                 c.Get();
                                 collection = c.GetInstances();
+                                c.Dispose();
                             }
                             catch (Exception ex)
                             {
@@ -250,6 +251,7 @@ namespace GARTAZO
                                 ManagementObjectSearcher mos = new ManagementObjectSearcher(mngScope, sq);
                             
                                 collection = mos.Get();
+                                mos.Dispose();
                             }
                             catch (Exception ex)
                             {
@@ -290,7 +292,9 @@ namespace GARTAZO
                                 }
 
                                 sb.Append("\x04");
+                                o.Dispose();
                             }
+                            collection.Dispose();
                         }
                     }
                     

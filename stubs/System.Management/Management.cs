@@ -5,6 +5,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Text.RegularExpressions;
 
@@ -73,7 +74,7 @@ namespace System.Management
 		}
 	}
 
-	public class ManagementClass
+	public class ManagementClass : Component
 	{
 		private ManagementScope m_scope;
 		private string m_className;
@@ -106,7 +107,7 @@ namespace System.Management
 		}
 	}
 
-	public class ManagementObjectSearcher
+	public class ManagementObjectSearcher : Component
 	{
 		private static Regex m_select = new Regex(@"^\s*SELECT\s+.+?\s+FROM\s+(\w+)(\s+WHERE\s+(\w+)\s*=\s*(['""]?)(.*?)\4)?\s*$", RegexOptions.IgnoreCase);
 		private ManagementScope m_scope;
@@ -138,9 +139,14 @@ namespace System.Management
 		}
 	}
 
-	public class ManagementObjectCollection : IEnumerable
+	public class ManagementObjectCollection : IEnumerable, IDisposable
 	{
 		internal List<ManagementObject> m_objects = new List<ManagementObject>();
+
+		// The text repository holds no handles, so there is nothing to release.
+		public void Dispose()
+		{
+		}
 
 		public IEnumerator GetEnumerator()
 		{
@@ -148,7 +154,7 @@ namespace System.Management
 		}
 	}
 
-	public class ManagementObject
+	public class ManagementObject : Component
 	{
 		internal string m_className;
 		internal Dictionary<string, string> m_properties = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
