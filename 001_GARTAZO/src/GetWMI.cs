@@ -133,7 +133,7 @@ namespace GARTAZO
             return n;
         }
 
-        private void AppendException2(Exception ex, string location, ref int errNum, ref StringBuilder result)
+        private void AppendException(Exception ex, string location, ref int errNum, ref StringBuilder result)
         {
             // Error record layout: ERR<n> \x01, then "MSG" \x02 text \x03, ending \x04. This
             // matches the instance records, so a reader parses errors and data the same way.
@@ -190,7 +190,7 @@ namespace GARTAZO
                     // The message includes both the process user and the specified user, to help
                     // with access-denied diagnosis.
                     string msg = String.Format("Failed to connect to {0} via WMI.  Reason: {1}.  Process User: {2}   Specified User: {3}", computer, ex.Message.ToString(), Environment.UserName, (!useUsername) ? "{no username/password used}" : username);
-                    AppendException2(ex, msg, ref errNum, ref sb);
+                    AppendException(ex, msg, ref errNum, ref sb);
                     retVal = sb.ToString();
                     // Returns true even on failure. The caller tells success from failure only by
                     // the ERR records in retVal.
@@ -238,7 +238,7 @@ namespace GARTAZO
                             }
                             catch (Exception ex)
                             {
-                                AppendException2(ex, string.Format("Getting class {0}", id), ref errNum, ref sb);
+                                AppendException(ex, string.Format("Getting class {0}", id), ref errNum, ref sb);
                             }
                             
                             
@@ -255,7 +255,7 @@ namespace GARTAZO
                             }
                             catch (Exception ex)
                             {
-                                AppendException2(ex, string.Format("Doing search [{0}]", id), ref errNum, ref sb);
+                                AppendException(ex, string.Format("Doing search [{0}]", id), ref errNum, ref sb);
                             }
                         }
 
@@ -287,7 +287,7 @@ namespace GARTAZO
                                         // A failed property is logged and the loop goes on. Only
                                         // the failing field is missing, and the record is still
                                         // closed with \x04.
-                                        AppendException2(ex, string.Format("Getting property value {0}:{1}", id, objComponents[j]), ref errNum, ref sb);
+                                        AppendException(ex, string.Format("Getting property value {0}:{1}", id, objComponents[j]), ref errNum, ref sb);
                                     }
                                 }
 
@@ -304,7 +304,7 @@ namespace GARTAZO
             {
                     // currentStatement holds the last lookup id started, so the outer error shows
                     // where processing stopped.
-                    AppendException2(ex, string.Format("Outer catch, Computer={0}, User={1}, CurrentStatement=[{2}]", computer, username, currentStatement), ref errNum, ref sb);
+                    AppendException(ex, string.Format("Outer catch, Computer={0}, User={1}, CurrentStatement=[{2}]", computer, username, currentStatement), ref errNum, ref sb);
             }
 
             retVal = sb.ToString();
