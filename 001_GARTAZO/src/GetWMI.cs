@@ -1,5 +1,4 @@
 using System;
-using System.Security.Principal;
 using System.Management;
 using System.Text;
 using ReqRespDNClient;
@@ -21,7 +20,7 @@ namespace GARTAZO
             try
             {
             
-                ReqRespDNClient.Request dc = new Request();
+                Request dc = new Request();
                 
                 string response = "";
                 Request.rrCode rc = Request.rrCode.rcOK;
@@ -60,9 +59,7 @@ namespace GARTAZO
 
                 string retData = "";
 
-                GetWMI wmi = new GetWMI();
-
-                wmi.GetInfoViaWMI(computer, username, password, request, ref retData);
+                GetInfoViaWMI(computer, username, password, request, ref retData);
 
                 // The result is posted under the same exchange id with a "-RET" suffix. The send
                 // result is not checked.
@@ -144,7 +141,7 @@ namespace GARTAZO
             string resultStr = String.Format(exceptionString, errNum++, location, ex.Message, ex.Source, ex.StackTrace);
             
             result.Append(resultStr);
-            ReqRespDNClient.Request.RecordErrMsg("GARTAZO", resultStr);
+            Request.RecordErrMsg("GARTAZO", resultStr);
 
 
         }
@@ -189,7 +186,7 @@ namespace GARTAZO
                 {
                     // The message includes both the process user and the specified user, to help
                     // with access-denied diagnosis.
-                    string msg = String.Format("Failed to connect to {0} via WMI.  Reason: {1}.  Process User: {2}   Specified User: {3}", computer, ex.Message.ToString(), Environment.UserName, (!useUsername) ? "{no username/password used}" : username);
+                    string msg = String.Format("Failed to connect to {0} via WMI.  Reason: {1}.  Process User: {2}   Specified User: {3}", computer, ex.Message, Environment.UserName, (!useUsername) ? "{no username/password used}" : username);
                     AppendException(ex, msg, ref errNum, ref sb);
                     retVal = sb.ToString();
                     // Returns true even on failure. The caller tells success from failure only by
