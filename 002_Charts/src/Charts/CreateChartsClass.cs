@@ -16,7 +16,6 @@ namespace Charts
 		}
 		public DateTime DateTimeFromtimet64(long time64t)
 		{
-			Boolean isDst = true;
 			System.TimeZone myTimeZone = System.TimeZone.CurrentTimeZone;
 			TimeSpan myTimeDelta;
 			DateTime argTime;
@@ -26,17 +25,15 @@ namespace Charts
 			// The local epoch already includes the standard offset; the daylight delta is added
 			// below.
 			tempTime = myTimeZone.ToLocalTime(unixBase);
-			// There are 10,000,000 ticks per second, so 60 s becomes 600,000,000 ticks.
-			TimeSpan dif = new TimeSpan(time64t*10000000);
+			TimeSpan dif = new TimeSpan(time64t*TimeSpan.TicksPerSecond);
 			argTime = tempTime + dif;
 
 			// When the result falls in daylight time, the year's delta (for example one hour) is
 			// added.
-			if ( myTimeZone.IsDaylightSavingTime(argTime) == isDst ) 
+			if ( myTimeZone.IsDaylightSavingTime(argTime) ) 
 			{
 				myTimeDelta = myTimeZone.GetDaylightChanges(argTime.Year).Delta;
-				DateTime today1 = argTime + myTimeDelta;
-				argTime = today1;	
+				argTime = argTime + myTimeDelta;
 			}
 			return argTime;
 		}
