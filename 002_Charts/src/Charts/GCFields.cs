@@ -5,7 +5,7 @@ namespace Charts
 	enum FieldType
 	{
 		FieldTypeInvalid = 0,
-		FIELDType_String = 1,
+		FIELDTYPE_STRING = 1,
 		FIELDTYPE_DOUBLE = 2,
 		FIELDTYPE_LONG = 3
 	}
@@ -34,7 +34,7 @@ namespace Charts
 			m_dataType = Convert.ToInt32(fieldVals[0]);
 			switch(m_dataType)
 			{
-				case (int)FieldType.FIELDType_String:
+				case (int)FieldType.FIELDTYPE_STRING:
 					text = fieldVals[1];
 					break;
 				case (int)FieldType.FIELDTYPE_DOUBLE:
